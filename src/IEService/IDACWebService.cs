@@ -13,19 +13,19 @@ namespace DacIEServiceCli.IEService
     public interface IDACWebService
     {
         [OperationContract]
-        [WebInvoke(Method = "POST")]
+        [WebInvoke(Method = "POST", UriTemplate = "Export")]
         Guid Export(ExportInput input);
 
         [OperationContract]
-        [WebInvoke(Method = "POST")]
+        [WebInvoke(Method = "POST", UriTemplate = "SelectiveExport")]
         Guid SelectiveExport(SelectiveExportInput input);
 
         [OperationContract]
-        [WebInvoke(Method = "POST")]
+        [WebInvoke(Method = "POST", UriTemplate = "ExportWithMaskedData")]
         Guid ExportWithMaskedData(ExportInput input);
 
         [OperationContract]
-        [WebInvoke(Method = "POST")]
+        [WebInvoke(Method = "POST", UriTemplate = "Import")]
         Guid Import(ImportInput input);
 
         /// <summary>
