@@ -88,8 +88,10 @@ namespace DacIEServiceCli.Tests
                 "database exportdb, blob http://myurl/container/file.bacpac, credentials BlobStorageAccessKeyCredentials");
         }
 
-        [Fact]
-        public void SelectiveExportSendsTheTablesOfTheFile()
+        /// <summary>
+        /// Submits a selective export whose table file holds dbo.Customers and Sales.Orders.
+        /// </summary>
+        private void SubmitSelectiveExport(string arguments, string values)
         {
             var file = Path.GetTempFileName();
             File.WriteAllText(file,
@@ -99,13 +101,19 @@ namespace DacIEServiceCli.Tests
                 "</Tables>\n");
             try
             {
-                Submit(Server + "-D selectdb -SX -SXF " + file + StorageBlob, "SelectiveExport",
-                    "database selectdb, blob http://myurl/container/file.bacpac, credentials BlobStorageAccessKeyCredentials, tables dbo.Customers, Sales.Orders");
+                Submit(Server + arguments + " -SX -SXF " + file, "SelectiveExport", values);
             }
             finally
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void SelectiveExportSendsTheTablesOfTheFile()
+        {
+            SubmitSelectiveExport("-D selectdb" + StorageBlob,
+                "database selectdb, blob http://myurl/container/file.bacpac, credentials BlobStorageAccessKeyCredentials, tables dbo.Customers, Sales.Orders");
         }
 
         [Fact]
@@ -125,18 +133,9 @@ namespace DacIEServiceCli.Tests
         [Fact]
         public void StatusListsSubmittedRequestsWithTheirErrors()
         {
-            var file = Path.GetTempFileName();
-            File.WriteAllText(file, "<Tables>\n  <TableName>\n    <SchemaName>dbo</SchemaName>\n    <Name>Customers</Name>\n  </TableName>\n</Tables>\n");
-            try
-            {
-                // Without -ACCESSKEYTYPE a selective export sends no blob credentials, and fails.
-                Submit(Server + "-D statusfaileddb -SX -SXF " + file + " -BLOBURL http://myurl/container/failed.bacpac -BLOBACCESSKEY key", "SelectiveExport",
-                    "database statusfaileddb, blob , credentials none");
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+            // Without -ACCESSKEYTYPE a selective export sends no blob credentials, and fails.
+            SubmitSelectiveExport("-D statusfaileddb -BLOBURL http://myurl/container/failed.bacpac -BLOBACCESSKEY key",
+                "database statusfaileddb, blob , credentials none");
             Submit(Server + "-D statusdb -X -BLOBURL http://myurl/container/status.bacpac -BLOBACCESSKEY key -ACCESSKEYTYPE storage", "Export",
                 "database statusdb");
 
