@@ -290,16 +290,14 @@ namespace DacIEServiceCli
         /// </summary>
         internal void ArgumentsValidater(Action action)
         {
-            // Selective export is not in this list, so its server, database and blob settings are
-            // not checked here.
-            if (action == Action.Import || action == Action.Export || action == Action.MaskedExport)
+            if (action == Action.Import || action == Action.Export || action == Action.MaskedExport || action == Action.SelectiveExport)
             {
                 if (string.IsNullOrEmpty(connectionInfo.ServerName))
                     throw new ArgumentException("Server name must be specified.");
                 if (string.IsNullOrEmpty(connectionInfo.DatabaseName))
                     throw new ArgumentException("Database name must be specified.");
             }
-            if (action == Action.Import || action == Action.Export || action == Action.MaskedExport)
+            if (action == Action.Import || action == Action.Export || action == Action.MaskedExport || action == Action.SelectiveExport)
             {
                 if (string.IsNullOrEmpty(blobUrl))
                     throw new ArgumentException("BLOB Url must be specified.");
@@ -509,7 +507,7 @@ namespace DacIEServiceCli
 
         /// <summary>
         /// Returns null for any key type other than the two constants. Validation guarantees a type
-        /// for export, masked export and import, but not for selective export.
+        /// for every job.
         /// </summary>
         static BlobCredentials GetBlobCredentials(string blobUrl, string accessKey, string accessKeyType)
         {

@@ -45,7 +45,7 @@ namespace DacIEServiceCli.Tests
         [InlineData("-S x -I", "Database name must be specified.")]
         [InlineData("-S x -MX", "Database name must be specified.")]
         [InlineData("-STATUS -S x -U user", "User password must be specified.")]
-        [InlineData("-S x -D db -SX", "Selective Export Input File containing the table names must be specified.")]
+        [InlineData("-S x -D db -SX -BLOBURL u -BLOBACCESSKEY k -ACCESSKEYTYPE storage", "Selective Export Input File containing the table names must be specified.")]
         public void SwitchRulesStopTheRunBeforeAnyLookup(string arguments, string expected)
         {
             var output = RunClient(arguments);

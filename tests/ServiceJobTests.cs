@@ -131,19 +131,13 @@ namespace DacIEServiceCli.Tests
         }
 
         [Fact]
-        public void StatusListsSubmittedRequestsWithTheirErrors()
+        public void StatusListsSubmittedRequests()
         {
-            // Without -ACCESSKEYTYPE a selective export sends no blob credentials, and fails.
-            SubmitSelectiveExport("-D statusfaileddb -BLOBURL http://myurl/container/failed.bacpac -BLOBACCESSKEY key",
-                "database statusfaileddb, blob , credentials none");
             Submit(Server + "-D statusdb -X -BLOBURL http://myurl/container/status.bacpac -BLOBACCESSKEY key -ACCESSKEYTYPE storage", "Export",
                 "database statusdb");
 
             var output = CommandLineTests.RunClient(Server + "-STATUS");
 
-            Assert.Contains(
-                "Server: myserver.database.windows.net\nDatabase Name: statusfaileddb\nBlob URI: \nStatus: Failed\n", output);
-            Assert.Contains("Request Type: SelectiveExport\nError: No blob credentials were given.\n", output);
             Assert.Contains(
                 "Server: myserver.database.windows.net\nDatabase Name: statusdb\nBlob URI: http://myurl/container/status.bacpac\nStatus: Pending\n", output);
         }
