@@ -755,9 +755,8 @@ namespace DacIEServiceCli
         }
 
         /// <summary>
-        /// Reads each TableName element's SchemaName and then its Name. ReadToFollowing is not
-        /// limited to the current element, so a missing child picks up the next match further on in
-        /// the file.
+        /// Reads each TableName element's SchemaName and then its Name, both from within that
+        /// element. A file that is not well formed or lacks either child stops the job.
         /// </summary>
         private IEnumerable<TableName> GetTableNames()
         {
@@ -770,10 +769,10 @@ namespace DacIEServiceCli
                 {
                     while (reader.ReadToFollowing("TableName"))
                     {
-                        reader.ReadToFollowing("SchemaName");
+                        reader.ReadToDescendant("SchemaName");
                         string schemaName = reader.ReadElementContentAsString();
                         
-                        reader.ReadToFollowing("Name");
+                        if (!reader.IsStartElement("Name")) reader.ReadToNextSibling("Name");
                         string name = reader.ReadElementContentAsString();
 
                         tableNames.Add(new TableName { SchemaName = schemaName, Name = name });
@@ -783,7 +782,7 @@ namespace DacIEServiceCli
                 catch (XmlException ex)
                 {
                     Console.WriteLine("{0}. Please refer to the sample file for the correct format.", ex.Message);
-                        
+                    throw;
                 }
             }
 

@@ -89,31 +89,27 @@ namespace DacIEServiceCli.Tests
         }
 
         /// <summary>
-        /// Submits a selective export whose table file holds dbo.Customers and Sales.Orders.
+        /// A table file that holds dbo.Customers and Sales.Orders, laid out on lines or on one line.
         /// </summary>
-        private void SubmitSelectiveExport(string arguments, string values)
+        [Theory]
+        [InlineData("\n  ", "\n    ")]
+        [InlineData("", "")]
+        public void SelectiveExportSendsTheTablesOfTheFile(string tableIndent, string childIndent)
         {
             var file = Path.GetTempFileName();
-            File.WriteAllText(file,
-                "<Tables>\n" +
-                "  <TableName>\n    <SchemaName>dbo</SchemaName>\n    <Name>Customers</Name>\n  </TableName>\n" +
-                "  <TableName>\n    <SchemaName>Sales</SchemaName>\n    <Name>Orders</Name>\n  </TableName>\n" +
-                "</Tables>\n");
+            File.WriteAllText(file, "<Tables>" +
+                tableIndent + "<TableName>" + childIndent + "<SchemaName>dbo</SchemaName>" + childIndent + "<Name>Customers</Name>" + tableIndent + "</TableName>" +
+                tableIndent + "<TableName>" + childIndent + "<SchemaName>Sales</SchemaName>" + childIndent + "<Name>Orders</Name>" + tableIndent + "</TableName>" +
+                "\n</Tables>\n");
             try
             {
-                Submit(Server + arguments + " -SX -SXF " + file, "SelectiveExport", values);
+                Submit(Server + "-D selectdb -SX -SXF " + file + StorageBlob, "SelectiveExport",
+                    "database selectdb, blob http://myurl/container/file.bacpac, credentials BlobStorageAccessKeyCredentials, tables dbo.Customers, Sales.Orders");
             }
             finally
             {
                 File.Delete(file);
             }
-        }
-
-        [Fact]
-        public void SelectiveExportSendsTheTablesOfTheFile()
-        {
-            SubmitSelectiveExport("-D selectdb" + StorageBlob,
-                "database selectdb, blob http://myurl/container/file.bacpac, credentials BlobStorageAccessKeyCredentials, tables dbo.Customers, Sales.Orders");
         }
 
         [Fact]
