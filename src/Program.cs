@@ -311,8 +311,7 @@ namespace DacIEServiceCli
                 throw new ArgumentException("Selective Export Input File containing the table names must be specified.");
 
 
-            // Status needs the credentials because the service is queried per server login. The
-            // request id is parsed but not passed on.
+            // Status needs the credentials because the service is queried per server login.
             if (action == Action.Status)
             {
 
@@ -610,7 +609,7 @@ namespace DacIEServiceCli
 
                 using (client as IDisposable)
                 {
-                    IList<StatusInfo> status = client.GetStatus(connectionInfo.ServerName, connectionInfo.UserName, connectionInfo.Password, null);
+                    IList<StatusInfo> status = client.GetStatus(connectionInfo.ServerName, connectionInfo.UserName, connectionInfo.Password, requestId);
                     // Sorted oldest first, so the newest request prints last.
                     var sortedStatus = status.OrderBy(s => s.LastModifiedTime);
                     foreach (StatusInfo s in sortedStatus)

@@ -1,7 +1,8 @@
 // Stand-in for the import/export web service, which can't be had here. It serves the project's own
 // IDACWebService contract with WCF's WebServiceHost at the endpoint that src/App.config names, until
 // it is stopped. Each submission is recorded in memory and answered with a new request id; nothing
-// is exported or imported. GetStatus returns the recorded requests of the server that it names.
+// is exported or imported. GetStatus returns the recorded requests of the server that it names, or
+// only the one whose request id it is given.
 using DacIEServiceCli.IEService;
 using System;
 using System.Collections.Generic;
@@ -17,7 +18,7 @@ namespace DacIEServiceCli.Stub
     {
         private const string Address = "http://localhost:8733/DACWebService";
 
-        private readonly List<StatusInfo> requests = new List<StatusInfo>();
+        private readonly Dictionary<Guid, StatusInfo> requests = new Dictionary<Guid, StatusInfo>();
 
         public Guid Export(ExportInput input)
         {
@@ -43,8 +44,9 @@ namespace DacIEServiceCli.Stub
 
         public List<StatusInfo> GetStatus(string serverName, string userName, string password, string reqId)
         {
-            Console.WriteLine("GetStatus: server {0}, user {1}", serverName, userName);
-            return requests.Where(r => string.Equals(r.ServerName, serverName, StringComparison.OrdinalIgnoreCase)).ToList();
+            Console.WriteLine("GetStatus: server {0}, user {1}, request {2}", serverName, userName, reqId);
+            return requests.Where(r => string.Equals(r.Value.ServerName, serverName, StringComparison.OrdinalIgnoreCase)
+                && (reqId == null || r.Key.ToString() == reqId)).Select(r => r.Value).ToList();
         }
 
         /// <summary>
@@ -64,7 +66,7 @@ namespace DacIEServiceCli.Stub
                 LastModifiedTime = DateTime.Now,
                 RequestType = requestType
             };
-            requests.Add(status);
+            requests.Add(requestId, status);
 
             Console.WriteLine("{0} {1}: server {2}, database {3}, blob {4}, credentials {5}{6}", requestType, requestId,
                 status.ServerName, status.DatabaseName, status.BlobUri, blobCredentials == null ? "none" : blobCredentials.GetType().Name, details);
