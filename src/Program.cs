@@ -761,7 +761,7 @@ namespace DacIEServiceCli
         {
             var tableNames = new List<TableName>();
 
-            using (var stream = new FileStream(selectiveExportFileName, FileMode.Open))
+            using (var stream = new FileStream(selectiveExportFileName, FileMode.Open, FileAccess.Read))
             using (XmlReader reader = XmlReader.Create(stream))
             {
                 try
