@@ -52,7 +52,7 @@ namespace DacIEServiceCli
         {
             var hostEntry = GetHostEntry(serverName);
             
-            const int usServiceLevelGroup = 1;
+            const int dataCenterGroup = 1;
 
             string dns = hostEntry.HostName;
 
@@ -67,7 +67,7 @@ namespace DacIEServiceCli
                     throw new ArgumentException(string.Format("Unable to detect data center for the server name {0}", serverName));
                 }
 
-                dns = match.Groups[usServiceLevelGroup].Value;
+                dns = match.Groups[dataCenterGroup].Value;
             }
 
             DataCenter dataCenter;
@@ -83,7 +83,7 @@ namespace DacIEServiceCli
         {
             try
             {
-                return global::System.Net.Dns.GetHostEntry(serverName);
+                return Dns.GetHostEntry(serverName);
             }
             catch (Exception ex)
             {
