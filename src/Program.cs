@@ -118,8 +118,7 @@ namespace DacIEServiceCli
         private ImportInput GetImportInput()
         {
             var importInput = new ImportInput();
-            BlobCredentials blobCreds = GetBlobCredentials(blobUrl, blobAccessKey, blobAccessKeyType);
-            importInput.BlobCredentials = blobCreds;
+            importInput.BlobCredentials = GetBlobCredentials(blobUrl, blobAccessKey, blobAccessKeyType);
             importInput.AzureEdition = azureEdition;
             importInput.DatabaseSizeInGB = azureSize;
             importInput.ConnectionInfo = connectionInfo;
@@ -536,8 +535,7 @@ namespace DacIEServiceCli
                                                          new EndpointAddress(dataCenter.Endpoint));
             factory.Endpoint.Behaviors.Add(new WebHttpBehavior());            
 
-            var client = factory.CreateChannel();
-            return client;
+            return factory.CreateChannel();
         }
 
         #region MaskedExport
@@ -586,13 +584,11 @@ namespace DacIEServiceCli
         /// </summary>
         private ExportInput GetMaskedExportInput()
         {
-            var input = new ExportInput
+            return new ExportInput
             {
                 BlobCredentials = GetBlobCredentials(blobUrl, blobAccessKey, blobAccessKeyType),
                 ConnectionInfo = connectionInfo
             };
-           
-            return input;
         }
         #endregion
 
@@ -692,12 +688,11 @@ namespace DacIEServiceCli
 
         private ExportInput GetExportInput()
         {
-            var input = new ExportInput
+            return new ExportInput
                                             {
                                                 BlobCredentials = GetBlobCredentials(blobUrl, blobAccessKey, blobAccessKeyType),
                                                 ConnectionInfo = connectionInfo
                                             };
-            return input;
         }
         #endregion
 
@@ -743,14 +738,12 @@ namespace DacIEServiceCli
 
         private SelectiveExportInput GetSelectiveExportInput()
         {
-            var selectiveExportInput = new SelectiveExportInput
+            return new SelectiveExportInput
                                                            {
                                                                BlobCredentials = GetBlobCredentials(blobUrl, blobAccessKey, blobAccessKeyType),
                                                                ConnectionInfo = connectionInfo,
                                                                Tables = GetTableNames().ToArray()
                                                            };
-
-            return selectiveExportInput;
         }
 
         /// <summary>
